@@ -45,7 +45,7 @@ namespace LawLib
 
             // When isCreate is true, any existing index is replaced. btnAdd always passes true, so
             // each run rebuilds the index.
-            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(Util.IndexDic)), new PanGuAnalyzer(), isCreate, IndexWriter.MaxFieldLength.LIMITED);
+            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(Util.IndexDic)), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new PanGuAnalyzer()) { OpenMode = isCreate ? OpenMode.CREATE : OpenMode.APPEND });
             string constr = "server=192.168.181.6;database=news_content_0106;user id=sa;password=YOUR_PASSWORD";
             for (int i = 0; ; i++)
             {
@@ -135,9 +135,9 @@ namespace LawLib
                 writer.Commit();
             }
 
-            writer.Optimize();
+            writer.ForceMerge(1);
             writer.Commit();
-            writer.Close();
+            writer.Dispose();
             MessageBox.Show("OK");
         }
 

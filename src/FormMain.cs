@@ -57,7 +57,7 @@ namespace LawLib
             var dir = FSDirectory.Open(new DirectoryInfo(Util.IndexDic));
             try
             {
-                var reader = IndexReader.Open(dir, true);
+                var reader = IndexReader.Open(dir);
                 _searcher = new IndexSearcher(reader);
             }
             catch (Exception ex)
@@ -297,13 +297,13 @@ namespace LawLib
                     var w = wd;
                     var pq = new PhraseQuery();
                     pq.Add(new Term(fld, w.Word));
-                    sb.Add(pq, BooleanClause.Occur.MUST);
+                    sb.Add(pq, Occur.MUST);
                 }
             }
             if (!string.IsNullOrEmpty(searchobj.Wenhao))
             {
                 var wq = new WildcardQuery(new Term("Wenhao", "*" + searchobj.Wenhao + "*"));
-                sb.Add(wq, BooleanClause.Occur.MUST);
+                sb.Add(wq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Author))
             {
@@ -313,34 +313,34 @@ namespace LawLib
                     var w = wd;
                     var pq = new PhraseQuery();
                     pq.Add(new Term("Author", w.Word));
-                    sb.Add(pq, BooleanClause.Occur.MUST);
+                    sb.Add(pq, Occur.MUST);
                 }
             }
             if (searchobj.IsTime)
             {
-                var tq = new TermRangeQuery("Pubdate", searchobj.StartTime.ToString("yyyyMMddHHmmss"),
+                var tq = TermRangeQuery.NewStringRange("Pubdate", searchobj.StartTime.ToString("yyyyMMddHHmmss"),
                                             searchobj.EndTime.ToString("yyyyMMddHHmmss"), true, true);
-                sb.Add(tq, BooleanClause.Occur.MUST);
+                sb.Add(tq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Area))
             {
                 var tq = new TermQuery(new Term("Area", searchobj.Area));
-                sb.Add(tq, BooleanClause.Occur.MUST);
+                sb.Add(tq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Msgclass))
             {
                 var tq = new TermQuery(new Term("Msgclass", searchobj.Msgclass));
-                sb.Add(tq, BooleanClause.Occur.MUST);
+                sb.Add(tq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Msgtype))
             {
                 var tq = new TermQuery(new Term("Msgtype", searchobj.Msgtype));
-                sb.Add(tq, BooleanClause.Occur.MUST);
+                sb.Add(tq, Occur.MUST);
             }
 
 
             var sort = new Sort();
-            var sortfld = new SortField("Pubdate", SortField.STRING, true);
+            var sortfld = new SortField("Pubdate", SortFieldType.STRING, true);
             sort.SetSort(sortfld);
             _queryResult = _searcher.Search(sb, null, 10000, sort);
             _currentPage = 1;
@@ -349,7 +349,7 @@ namespace LawLib
 
         private void ShowList()
         {
-            if (_queryResult == null || _queryResult.totalHits == 0)
+            if (_queryResult == null || _queryResult.TotalHits == 0)
             {
                 var res = new StringBuilder();
                 res.AppendLine("<div class=\"noresult\">没有找到相关法规</div>");
@@ -360,7 +360,7 @@ namespace LawLib
                 }
                 return;
             }
-            int totalPage = _queryResult.totalHits;
+            int totalPage = _queryResult.TotalHits;
 
             var startIndex = (_currentPage - 1)*Pagesize;
             var endIndex = _currentPage*Pagesize;
@@ -372,10 +372,10 @@ namespace LawLib
             sb.AppendLine("<tr><td  style=\"width:120px;overflow:hidden\">发文字号</td><td style=\"width:80px;\">发文时间</td><td>标题</td></tr>");
             for (var i = startIndex; i < endIndex; i++)
             {
-                var sd = _queryResult.scoreDocs[i];
+                var sd = _queryResult.ScoreDocs[i];
                 try
                 {
-                    var doc = _searcher.Doc(sd.doc);
+                    var doc = _searcher.Doc(sd.Doc);
                     var msgId = doc.Get("Msgid");
                     var wenhao = doc.Get("Wenhao");
                     var title = doc.Get("Title");
@@ -412,7 +412,7 @@ namespace LawLib
                 pagestr.AppendLine("<a href=\"#\" class=\"gotopage\" onclick='window.external.ShowPage(" + i + ");' data-value=\"" + i + "\">" + i + "</a>");
             }
             pagestr.AppendLine("<a href=\"#\" class=\"prev-next\" onclick='window.external.NextPage();' id=\"nextpage\">下一页</a>");
-            pagestr.AppendLine("&nbsp;&nbsp;共计" + _queryResult.totalHits + "条，当前第 " + _currentPage + "/" + _totalPage +
+            pagestr.AppendLine("&nbsp;&nbsp;共计" + _queryResult.TotalHits + "条，当前第 " + _currentPage + "/" + _totalPage +
                           " 页");
             var doc1 = webMain.Document;
             if (doc1 != null)
@@ -445,12 +445,12 @@ namespace LawLib
         {
             var booleanQuery = new BooleanQuery();
             var tq = new TermQuery(new Term("Msgid", msgID));
-            booleanQuery.Add(tq, BooleanClause.Occur.MUST);
+            booleanQuery.Add(tq, Occur.MUST);
             var result = _searcher.Search(booleanQuery, null, 10000);
-            if (result.totalHits >= 1)
+            if (result.TotalHits >= 1)
             {
-                var scoreDoc = result.scoreDocs[0];
-                var doc = _searcher.Doc(scoreDoc.doc);
+                var scoreDoc = result.ScoreDocs[0];
+                var doc = _searcher.Doc(scoreDoc.Doc);
                 var frm = new FormDetail();
                 frm.DocAuthor = doc.Get("Author");
                 frm.DocContent = doc.Get("Content");
@@ -477,7 +477,7 @@ namespace LawLib
                 var dir = FSDirectory.Open(new DirectoryInfo(Util.IndexDic));
                 try
                 {
-                    var reader = IndexReader.Open(dir, true);
+                    var reader = IndexReader.Open(dir);
                     _searcher = new IndexSearcher(reader);
                 }
                 catch (Exception ex)
@@ -489,7 +489,7 @@ namespace LawLib
 
         private void button1_Click(object sender, EventArgs e)
         {
-            if (_searcher != null) _searcher.Close();
+            if (_searcher != null) _searcher.IndexReader.Dispose();
             var aidforms = new FormAddToIndex();
             aidforms.ShowDialog();
             aidforms.Dispose();
@@ -497,7 +497,7 @@ namespace LawLib
             var dir = FSDirectory.Open(new DirectoryInfo(Util.IndexDic));
             try
             {
-                var reader = IndexReader.Open(dir, true);
+                var reader = IndexReader.Open(dir);
                 _searcher = new IndexSearcher(reader);
             }
             catch (Exception ex)

@@ -28,7 +28,6 @@ using Lucene.Net.Analysis.PanGu;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
 
@@ -138,7 +137,7 @@ namespace LawLib
                 webBrowser1.Document.InvokeScript("showTips", new object[] {"没有找到更新"});
                 return;
             }
-            IndexWriter writer = new Lucene.Net.Index.IndexWriter(FSDirectory.Open(new DirectoryInfo(Util.IndexDic)), new PanGuAnalyzer(), false, Lucene.Net.Index.IndexWriter.MaxFieldLength.LIMITED);
+            IndexWriter writer = new Lucene.Net.Index.IndexWriter(FSDirectory.Open(new DirectoryInfo(Util.IndexDic)), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new PanGuAnalyzer()) { OpenMode = OpenMode.APPEND });
 
             int i = 0;
             int allcount = list.Count;
@@ -221,7 +220,7 @@ namespace LawLib
             }
 
             writer.Commit();
-            writer.Close();
+            writer.Dispose();
 
             webBrowser1.Document.InvokeScript("showTips", new object[] { "更新完成" });
             MessageBox.Show("更新完成!");

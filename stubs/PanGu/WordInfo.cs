@@ -1,0 +1,8 @@
+// Stand-in for PanGu.WordInfo: one word found by the segmenter.
+namespace PanGu
+{
+    public class WordInfo
+    {
+        public string Word;
+    }
+}
