@@ -46,7 +46,7 @@ namespace LawLib
             // When isCreate is true, any existing index is replaced. btnAdd always passes true, so
             // each run rebuilds the index.
             IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(Util.IndexDic)), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new PanGuAnalyzer()) { OpenMode = isCreate ? OpenMode.CREATE : OpenMode.APPEND });
-            string constr = "server=192.168.181.6;database=news_content_0106;user id=sa;password=YOUR_PASSWORD";
+            string constr = System.Configuration.ConfigurationManager.ConnectionStrings["news"].ConnectionString;
             for (int i = 0; ; i++)
             {
                 // Rows are paged by row_number over ascending id, so batch i covers rows i*1000+1
