@@ -6,45 +6,23 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Web;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace Stubs
 {
-    public class SiteServer
+    public class SiteServer : LoopbackServer
     {
         private readonly string _root;
-        private readonly TcpListener _listener;
 
-        public SiteServer(string root, int port)
+        public SiteServer(string root, int port) : base(port)
         {
             _root = root;
-            _listener = new TcpListener(IPAddress.Loopback, port);
         }
 
-        public int Port
-        {
-            get { return ((IPEndPoint) _listener.LocalEndpoint).Port; }
-        }
-
-        public void Start()
-        {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    var client = _listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) {IsBackground = true}.Start();
-                }
-            }) {IsBackground = true}.Start();
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             using (var stream = client.GetStream())

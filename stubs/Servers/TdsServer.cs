@@ -6,16 +6,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace Stubs
 {
-    public class TdsServer
+    public class TdsServer : LoopbackServer
     {
         private static readonly Regex Paging = new Regex(
             @"^select \* from \(select row_number\(\) over\(order by id asc\) as rw,\* from news_content\) as aa where rw between (\d+) and (\d+)$",
@@ -25,28 +23,13 @@ namespace Stubs
         private static readonly byte[] Collation = {0x04, 0x08, 0xD0, 0x00, 0x00};
 
         private readonly string _dataFile;
-        private readonly TcpListener _listener;
 
-        public TdsServer(string dataFile, int port)
+        public TdsServer(string dataFile, int port) : base(port)
         {
             _dataFile = dataFile;
-            _listener = new TcpListener(IPAddress.Loopback, port);
         }
 
-        public void Start()
-        {
-            _listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    var client = _listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) {IsBackground = true}.Start();
-                }
-            }) {IsBackground = true}.Start();
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             using (var stream = client.GetStream())

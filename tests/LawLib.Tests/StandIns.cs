@@ -32,14 +32,14 @@ namespace LawLib.Tests
                 {
                     var site = new SiteServer(Path.Combine(Data, "sites"), 0);
                     site.Start();
-                    _proxy = new WebProxy("127.0.0.1", site.Port);
                     new TdsServer(Path.Combine(Data, "news_content.xml"), 1433).Start();
-                    WebRequest.DefaultWebProxy = _proxy;
+                    WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", site.Port);
                     if (Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "upload")) Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "upload", true);
                     var builder = new FormAddToIndex();
                     builder.Show();
                     Answering(form => form.Close(), () => ((Button) builder.Controls["btnAdd"]).PerformClick());
                     builder.Close();
+                    _proxy = (WebProxy) WebRequest.DefaultWebProxy;
                 }
                 WebRequest.DefaultWebProxy = _proxy;
             }
