@@ -47,96 +47,106 @@ namespace LawLib
             // each run rebuilds the index.
             IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(Util.IndexDic)), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new PanGuAnalyzer()) { OpenMode = isCreate ? OpenMode.CREATE : OpenMode.APPEND });
             string constr = System.Configuration.ConfigurationManager.ConnectionStrings["news"].ConnectionString;
-            for (int i = 0; ; i++)
+            try
             {
-                // Rows are paged by row_number over ascending id, so batch i covers rows i*1000+1
-                // to (i+1)*1000 (i = 2 gives 2001 to 3000). The loop ends at the first empty
-                // batch.
-                string sql = "select * from (select row_number() over(order by id asc) as rw,* from news_content) as aa where rw between " + (i * 1000 + 1) + " and " + ((i + 1) * 1000);
-                SqlDataAdapter da = new SqlDataAdapter(sql, constr);
-                DataTable dt = new DataTable();
-                da.Fill(dt);
-                int count = dt.Rows.Count;
-                if (count == 0)
-                    break;
-                for (int j = 0; j < count; j++)
+                for (int i = 0; ; i++)
                 {
-                    DataRow dr = dt.Rows[j];
-                    try
+                    // Rows are paged by row_number over ascending id, so batch i covers rows i*1000+1
+                    // to (i+1)*1000 (i = 2 gives 2001 to 3000). The loop ends at the first empty
+                    // batch.
+                    string sql = "select * from (select row_number() over(order by id asc) as rw,* from news_content) as aa where rw between " + (i * 1000 + 1) + " and " + ((i + 1) * 1000);
+                    SqlDataAdapter da = new SqlDataAdapter(sql, constr);
+                    DataTable dt = new DataTable();
+                    da.Fill(dt);
+                    int count = dt.Rows.Count;
+                    if (count == 0)
+                        break;
+                    for (int j = 0; j < count; j++)
                     {
-                        Lucene.Net.Documents.Document document = new Lucene.Net.Documents.Document();
-                        foreach (DataColumn dc in dt.Columns)
+                        DataRow dr = dt.Rows[j];
+                        try
                         {
-                            string name = dc.ColumnName;
-                            object value = dr[name];
-                            if (name == "bbdate" && value != null && value != DBNull.Value)
+                            Lucene.Net.Documents.Document document = new Lucene.Net.Documents.Document();
+                            foreach (DataColumn dc in dt.Columns)
                             {
-                                DateTime dtime = (DateTime)value;
-                                // A fixed-width yyyyMMddHHmmss value, e.g. 20120315093000, keeps a
-                                // single untokenised term whose string order matches date order.
-                                value = dtime.ToString("yyyyMMddHHmmss");
-                            }
-
-                            if (name == "content")
-                            {
-                                MatchCollection mc = re.Matches(value.ToString());
-                                foreach (Match match in mc)
+                                string name = dc.ColumnName;
+                                object value = dr[name];
+                                if (name == "bbdate" && value != null && value != DBNull.Value)
                                 {
-                                    DownloadFile(match.Groups[2].Value, match.Groups[3].Value, match.Groups[1].Value);
+                                    DateTime dtime = (DateTime)value;
+                                    // A fixed-width yyyyMMddHHmmss value, e.g. 20120315093000, keeps a
+                                    // single untokenised term whose string order matches date order.
+                                    value = dtime.ToString("yyyyMMddHHmmss");
                                 }
-                                // The download runs on the original text first. Then every link is
-                                // rewritten to a {imgpath} placeholder followed by group 2 and
-                                // group 3, which drops the host or leading slash.
-                                value = re.Replace(value.ToString(), "href=\"{imgpath}/$2$3\"");
+
+                                if (name == "content")
+                                {
+                                    MatchCollection mc = re.Matches(value.ToString());
+                                    foreach (Match match in mc)
+                                    {
+                                        DownloadFile(match.Groups[2].Value, match.Groups[3].Value, match.Groups[1].Value);
+                                    }
+                                    // The download runs on the original text first. Then every link is
+                                    // rewritten to a {imgpath} placeholder followed by group 2 and
+                                    // group 3, which drops the host or leading slash.
+                                    value = re.Replace(value.ToString(), "href=\"{imgpath}/$2$3\"");
+                                }
+
+                                switch (name)
+                                {
+                                    case "id": name = "Msgid"; break;
+                                    case "bbdate": name = "Pubdate"; break;
+                                    case "c2": name = "Msgclass"; break;
+                                    case "c3": name = "Msgtype"; break;
+                                    case "area": name = "Area"; break;
+                                    case "wenhao": name = "Wenhao"; break;
+                                    case "piwen": name = "Author"; break;
+                                    case "title": name = "Title"; break;
+                                    case "content": name = "Content"; break;
+                                    // Columns not listed here are not indexed.
+                                    default: continue;
+                                }
+                                // Only Title, Content and Author are segmented for full-text search.
+                                // Other fields stay single exact terms. DBNull is stored as an empty
+                                // string.
+                                if (name.ToLower() != "title"
+                                    && name.ToLower() != "content"
+                                    && name.ToLower() != "author")
+                                    document.Add(value == DBNull.Value ? new Field(name, string.Empty, Field.Store.YES, Field.Index.NOT_ANALYZED) : new Field(name, value.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
+                                else
+                                    document.Add(value == DBNull.Value ? new Field(name, string.Empty, Field.Store.YES, Field.Index.ANALYZED) : new Field(name, value.ToString(), Field.Store.YES, Field.Index.ANALYZED));
                             }
 
-                            switch (name)
-                            {
-                                case "id": name = "Msgid"; break;
-                                case "bbdate": name = "Pubdate"; break;
-                                case "c2": name = "Msgclass"; break;
-                                case "c3": name = "Msgtype"; break;
-                                case "area": name = "Area"; break;
-                                case "wenhao": name = "Wenhao"; break;
-                                case "piwen": name = "Author"; break;
-                                case "title": name = "Title"; break;
-                                case "content": name = "Content"; break;
-                                // Columns not listed here are not indexed.
-                                default: continue;
-                            }
-                            // Only Title, Content and Author are segmented for full-text search.
-                            // Other fields stay single exact terms. DBNull is stored as an empty
-                            // string.
-                            if (name.ToLower() != "title"
-                                && name.ToLower() != "content"
-                                && name.ToLower() != "author")
-                                document.Add(value == DBNull.Value ? new Field(name, string.Empty, Field.Store.YES, Field.Index.NOT_ANALYZED) : new Field(name, value.ToString(), Field.Store.YES, Field.Index.NOT_ANALYZED));
-                            else
-                                document.Add(value == DBNull.Value ? new Field(name, string.Empty, Field.Store.YES, Field.Index.ANALYZED) : new Field(name, value.ToString(), Field.Store.YES, Field.Index.ANALYZED));
+                            writer.AddDocument(document);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failing row is logged with its id and skipped, and the rest of the
+                            // batch continues.
+                            string logFile = System.Windows.Forms.Application.StartupPath + "\\err.log";
+                            File.AppendAllText(logFile, ex + "\r\n\r\n" + dr["id"] + "\r\n===============================================\r\n");
                         }
 
-                        writer.AddDocument(document);
-                    }
-                    catch (Exception ex)
-                    {
-                        // A failing row is logged with its id and skipped, and the rest of the
-                        // batch continues.
-                        string logFile = System.Windows.Forms.Application.StartupPath + "\\err.log";
-                        File.AppendAllText(logFile, ex + "\r\n\r\n" + dr["id"] + "\r\n===============================================\r\n");
+                        // The loop runs on the UI thread, so DoEvents keeps the form repainting. The
+                        // counter starts each batch at i*1000 because j is zero-based.
+                        this.Text = "处理：" + (i * 1000 + j);
+                        Application.DoEvents();
                     }
 
-                    // The loop runs on the UI thread, so DoEvents keeps the form repainting. The
-                    // counter starts each batch at i*1000 because j is zero-based.
-                    this.Text = "处理：" + (i * 1000 + j);
-                    Application.DoEvents();
+                    // Committing per batch keeps rows already added if a later batch throws.
+                    writer.Commit();
                 }
 
-                // Committing per batch keeps rows already added if a later batch throws.
+                writer.ForceMerge(1);
                 writer.Commit();
             }
-
-            writer.ForceMerge(1);
-            writer.Commit();
+            catch
+            {
+                // Rows not yet committed are dropped and the write lock is released, so the index
+                // stays as it was last committed and a later run can open it.
+                writer.Rollback();
+                throw;
+            }
             writer.Dispose();
             MessageBox.Show("OK");
         }
@@ -182,10 +192,11 @@ namespace LawLib
             }
 
             Trace.WriteLine("Download:" + url);
+            HttpWebResponse response = null;
             try
             {
                 HttpWebRequest httpNet = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse response = (HttpWebResponse)httpNet.GetResponse();
+                response = (HttpWebResponse)httpNet.GetResponse();
                 long ContentLength = response.ContentLength;//长度
                 // A response of unknown length (-1) is skipped, and no file is created.
                 if (ContentLength < 0)
@@ -217,7 +228,16 @@ namespace LawLib
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                // The file did not exist before this call, so a part left by a failed download is
+                // removed and a later run fetches it again.
+                File.Delete(localFile);
+            }
+            finally
+            {
+                if (response != null) response.Close();
+            }
         }
     }
 }

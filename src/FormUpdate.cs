@@ -59,10 +59,11 @@ namespace LawLib
 
         private bool DownLoadFile(string url, string localFile,ProgressBar prog)
         {
+            HttpWebResponse httpResp = null;
             try
             {
                 HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse httpResp = (HttpWebResponse)httpReq.GetResponse();
+                httpResp = (HttpWebResponse)httpReq.GetResponse();
                 long length = httpResp.ContentLength;
                 if (length < 0)
                     return false;
@@ -98,6 +99,10 @@ namespace LawLib
             catch
             {
                 return false;
+            }
+            finally
+            {
+                if (httpResp != null) httpResp.Close();
             }
         }
 
@@ -254,10 +259,11 @@ namespace LawLib
         {
 
             Trace.WriteLine("Download:" + url);
+            HttpWebResponse httpResp = null;
             try
             {
                 HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(url);
-                HttpWebResponse httpResp = (HttpWebResponse)httpReq.GetResponse();
+                httpResp = (HttpWebResponse)httpReq.GetResponse();
                 long length = httpResp.ContentLength;
                 if (length < 0)
                     return;
@@ -283,6 +289,10 @@ namespace LawLib
             }
             catch
             {}
+            finally
+            {
+                if (httpResp != null) httpResp.Close();
+            }
             
 
            

@@ -35,14 +35,20 @@ namespace LawLib.Tests
                     new TdsServer(Path.Combine(Data, "news_content.xml"), 1433).Start();
                     WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", site.Port);
                     if (Directory.Exists(AppDomain.CurrentDomain.BaseDirectory + "upload")) Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + "upload", true);
-                    var builder = new FormAddToIndex();
-                    builder.Show();
-                    Answering(form => form.Close(), () => ((Button) builder.Controls["btnAdd"]).PerformClick());
-                    builder.Close();
+                    Build();
                     _proxy = (WebProxy) WebRequest.DefaultWebProxy;
                 }
                 WebRequest.DefaultWebProxy = _proxy;
             }
+        }
+
+        /// <summary>Clicks 添加 of a new FormAddToIndex and closes the dialogs that it opens.</summary>
+        public static void Build()
+        {
+            var builder = new FormAddToIndex();
+            builder.Show();
+            Answering(form => form.Close(), () => ((Button) builder.Controls["btnAdd"]).PerformClick());
+            builder.Close();
         }
 
         /// <summary>Runs action while each dialog that it opens is handed once to answer, which closes it.</summary>
