@@ -138,7 +138,7 @@ namespace LawLib
                                     Directory.CreateDirectory(paths);
                                 }
                             }
-                            fs = new FileStream(folderPath + "\\" + theEntry.Name, FileMode.OpenOrCreate,
+                            fs = new FileStream(folderPath + "\\" + theEntry.Name, FileMode.Create,
                                                 FileAccess.Write);
 
                             while (true)

@@ -151,7 +151,8 @@ namespace LawLib.Tests
         public void DownloadAttachmentsUnpacksThePackageIntoUpload()
         {
             var file = AppDomain.CurrentDomain.BaseDirectory + "upload/2017/fapiao.doc";
-            if (File.Exists(file)) File.Delete(file);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, new string('x', 1000));
             var progress = StandIns.Field<ProgressBar>(_main, "progressBar1");
             var shown = false;
             progress.VisibleChanged += (s, e) => shown |= progress.Visible;
@@ -169,7 +170,7 @@ namespace LawLib.Tests
             });
             Assert.True(shown);
             Assert.False(progress.Visible);
-            Assert.True(File.Exists(file));
+            Assert.Equal(File.ReadAllText(Path.Combine(StandIns.Data, "sites/www.brivirio.com/upload/2017/fapiao.doc")), File.ReadAllText(file));
             Assert.False(File.Exists(AppDomain.CurrentDomain.BaseDirectory + "upload.zip"));
             _main.Close();
         }
