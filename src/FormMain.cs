@@ -342,7 +342,7 @@ namespace LawLib
             var sort = new Sort();
             var sortfld = new SortField("Pubdate", SortFieldType.STRING, true);
             sort.SetSort(sortfld);
-            _queryResult = _searcher.Search(sb, null, 10000, sort);
+            _queryResult = _searcher == null ? null : _searcher.Search(sb, null, 10000, sort);
             _currentPage = 1;
             ShowList();
         }
@@ -360,7 +360,7 @@ namespace LawLib
                 }
                 return;
             }
-            int totalPage = _queryResult.TotalHits;
+            int totalPage = _queryResult.ScoreDocs.Length;
 
             var startIndex = (_currentPage - 1)*Pagesize;
             var endIndex = _currentPage*Pagesize;
@@ -478,6 +478,7 @@ namespace LawLib
                 try
                 {
                     var reader = IndexReader.Open(dir);
+                    if (_searcher != null) _searcher.IndexReader.Dispose();
                     _searcher = new IndexSearcher(reader);
                 }
                 catch (Exception ex)
