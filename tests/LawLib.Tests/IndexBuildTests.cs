@@ -49,7 +49,6 @@ namespace LawLib.Tests
             foreach (var file in new[] {"upload/2011/rending.doc", "upload/2012/shenbao.pdf"})
                 Assert.Equal(File.ReadAllText(Path.Combine(site, file)), File.ReadAllText(AppDomain.CurrentDomain.BaseDirectory + file));
         }
-    
 
         [Fact]
         public void AddKeepsTheIndexAndFreesItsLockWhenTheDatabaseFails()
