@@ -39,7 +39,7 @@ namespace LawLib
     public class FormUpdate : Form
     {
        
-        private bool ar;
+        private bool _isUpdated;
         Regex re = new Regex("href=\"((?:http://[^\\.]*?\\.brivirio\\.com/)|(?:/))([^\\.]*?)([^/\"]*?(?:\\.doc|\\.xls|\\.rar|\\.zip|\\.pdf|\\.docx|\\.xlsx|\\.pptx))\"", RegexOptions.Singleline|RegexOptions.IgnoreCase);
 
         public FormUpdate()
@@ -53,8 +53,8 @@ namespace LawLib
 
         public bool IsUpdated
         {
-            get { return ar; }
-            set { ar = value; }
+            get { return _isUpdated; }
+            set { _isUpdated = value; }
         }
 
         private bool DownLoadFile(string url, string localFile,ProgressBar prog)
