@@ -294,9 +294,8 @@ namespace LawLib
                 var words = analyzer.SegmentToWordInfos(searchobj.SearchText);
                 foreach (WordInfo wd in words)
                 {
-                    var w = wd;
                     var pq = new PhraseQuery();
-                    pq.Add(new Term(fld, w.Word));
+                    pq.Add(new Term(fld, wd.Word));
                     sb.Add(pq, Occur.MUST);
                 }
             }
@@ -310,9 +309,8 @@ namespace LawLib
                 var words = analyzer.SegmentToWordInfos(searchobj.Author);
                 foreach (WordInfo wd in words)
                 {
-                    var w = wd;
                     var pq = new PhraseQuery();
-                    pq.Add(new Term("Author", w.Word));
+                    pq.Add(new Term("Author", wd.Word));
                     sb.Add(pq, Occur.MUST);
                 }
             }
