@@ -286,7 +286,7 @@ namespace LawLib
 
         private void ExecuteSearch(SearchObject searchobj)
         {
-            var sb = new BooleanQuery();
+            var booleanQuery = new BooleanQuery();
             var analyzer = new PanGuTokenizer();
             if (!string.IsNullOrEmpty(searchobj.SearchText))
             {
@@ -296,13 +296,13 @@ namespace LawLib
                 {
                     var pq = new PhraseQuery();
                     pq.Add(new Term(fld, wd.Word));
-                    sb.Add(pq, Occur.MUST);
+                    booleanQuery.Add(pq, Occur.MUST);
                 }
             }
             if (!string.IsNullOrEmpty(searchobj.Wenhao))
             {
                 var wq = new WildcardQuery(new Term("Wenhao", "*" + searchobj.Wenhao + "*"));
-                sb.Add(wq, Occur.MUST);
+                booleanQuery.Add(wq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Author))
             {
@@ -311,36 +311,36 @@ namespace LawLib
                 {
                     var pq = new PhraseQuery();
                     pq.Add(new Term("Author", wd.Word));
-                    sb.Add(pq, Occur.MUST);
+                    booleanQuery.Add(pq, Occur.MUST);
                 }
             }
             if (searchobj.IsTime)
             {
                 var tq = TermRangeQuery.NewStringRange("Pubdate", searchobj.StartTime.ToString("yyyyMMddHHmmss"),
                                             searchobj.EndTime.ToString("yyyyMMddHHmmss"), true, true);
-                sb.Add(tq, Occur.MUST);
+                booleanQuery.Add(tq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Area))
             {
                 var tq = new TermQuery(new Term("Area", searchobj.Area));
-                sb.Add(tq, Occur.MUST);
+                booleanQuery.Add(tq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Msgclass))
             {
                 var tq = new TermQuery(new Term("Msgclass", searchobj.Msgclass));
-                sb.Add(tq, Occur.MUST);
+                booleanQuery.Add(tq, Occur.MUST);
             }
             if (!string.IsNullOrEmpty(searchobj.Msgtype))
             {
                 var tq = new TermQuery(new Term("Msgtype", searchobj.Msgtype));
-                sb.Add(tq, Occur.MUST);
+                booleanQuery.Add(tq, Occur.MUST);
             }
 
 
             var sort = new Sort();
             var sortfld = new SortField("Pubdate", SortFieldType.STRING, true);
             sort.SetSort(sortfld);
-            _queryResult = _searcher == null ? null : _searcher.Search(sb, null, 10000, sort);
+            _queryResult = _searcher == null ? null : _searcher.Search(booleanQuery, null, 10000, sort);
             _currentPage = 1;
             ShowList();
         }
