@@ -358,12 +358,12 @@ namespace LawLib
                 }
                 return;
             }
-            int totalPage = _queryResult.ScoreDocs.Length;
+            int totalCount = _queryResult.ScoreDocs.Length;
 
             var startIndex = (_currentPage - 1)*Pagesize;
             var endIndex = _currentPage*Pagesize;
-            if (endIndex > totalPage) endIndex = totalPage;
-            _totalPage = totalPage%Pagesize == 0 ? totalPage/Pagesize : totalPage/Pagesize + 1;
+            if (endIndex > totalCount) endIndex = totalCount;
+            _totalPage = totalCount%Pagesize == 0 ? totalCount/Pagesize : totalCount/Pagesize + 1;
 
             var sb = new StringBuilder();
             sb.AppendLine("<table cellpadding=\"0\" cellspacing=\"0\">");
